@@ -285,7 +285,7 @@ namespace WR3PR
 
         private void UpdateBT_Click(object sender, RoutedEventArgs e)
         {
-            if (_serialPort.IsOpen)
+            if (_serialPort != null && _serialPort.IsOpen)
             {
                 mUartFunc = UartFunc.FWUpd;
                 Progress.Value = 0;
@@ -551,27 +551,10 @@ namespace WR3PR
                         return;
                     }
 
-                    mFolderBrowserDialog.Description = this.FindResource("FolderSelect").ToString(); ;
                     this.Dispatcher.Invoke(() =>
                     {
-                        if (mFolderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                        if (SelectExportTarget())
                         {
-                            DefMessageBox.ExcelChoiceRes _M_ExcelChoiceRes = new WR3PR.Dialog.DefMessageBox().ShowExcelExtension(this.FindResource("ExportToExcel").ToString(), this.FindResource("ChoiceExcelType").ToString(), new string[] { "xlsx", "xls", "Cancel", } );
-                            switch (_M_ExcelChoiceRes)
-                            {
-                                case DefMessageBox.ExcelChoiceRes.xlsx:
-                                    Excel_Iworkbook = new XSSFWorkbook();
-                                    ExportExtension = "xlsx";
-                                    break;
-                                case DefMessageBox.ExcelChoiceRes.xls:
-                                    Excel_Iworkbook = new HSSFWorkbook();
-                                    ExportExtension = "xls";
-                                    break;
-                                case DefMessageBox.ExcelChoiceRes.Cancel:
-                                    return;
-                                default:
-                                    break;
-                            }
                             WriteDLCmd(0x02, 0x00, 0x00);
                         }
                     }
@@ -795,7 +778,41 @@ namespace WR3PR
         }
         private void Save_BT_Click(object sender, RoutedEventArgs e)
         {
-            ExportToExcel();
+            if (SelectExportTarget())
+            {
+                ExportToExcel();
+            }
+        }
+
+        /// <summary>
+        /// Asks for the export folder and the Excel type, for the download and for Save alike;
+        /// false when either dialog is cancelled.
+        /// </summary>
+        /// <returns></returns>
+        private bool SelectExportTarget()
+        {
+            mFolderBrowserDialog.Description = this.FindResource("FolderSelect").ToString(); ;
+            if (mFolderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                DefMessageBox.ExcelChoiceRes _M_ExcelChoiceRes = new WR3PR.Dialog.DefMessageBox().ShowExcelExtension(this.FindResource("ExportToExcel").ToString(), this.FindResource("ChoiceExcelType").ToString(), new string[] { "xlsx", "xls", "Cancel", } );
+                switch (_M_ExcelChoiceRes)
+                {
+                    case DefMessageBox.ExcelChoiceRes.xlsx:
+                        Excel_Iworkbook = new XSSFWorkbook();
+                        ExportExtension = "xlsx";
+                        break;
+                    case DefMessageBox.ExcelChoiceRes.xls:
+                        Excel_Iworkbook = new HSSFWorkbook();
+                        ExportExtension = "xls";
+                        break;
+                    case DefMessageBox.ExcelChoiceRes.Cancel:
+                        return false;
+                    default:
+                        break;
+                }
+                return true;
+            }
+            return false;
         }
         private void ExportToExcel()
         {
@@ -938,7 +955,7 @@ namespace WR3PR
         }
         private void Download_BT_Click(object sender, RoutedEventArgs e)
         {
-            if (_serialPort.IsOpen)
+            if (_serialPort != null && _serialPort.IsOpen)
             {
                 DLI = 0;
                 DLN = 0;
