@@ -129,12 +129,6 @@ namespace WR3PR.backup
                 TimeSpan alltime = DateTime.Parse("2021/1/20 13:15").AddSeconds(i) - basedt;
                 double dblAll = alltime.TotalSeconds / 86400;
                 SheetRowXSS = (XSSFRow)InfoSheetXSS.GetRow(i);
-                // These change the format on each cell's current style object; further down the
-                // cells are given full_cellStyle, date_cellStyle and time_cellStyle, whose formats
-                // decide what is displayed.
-                SheetRowXSS.GetCell(0).CellStyle.DataFormat = format.GetFormat("DD/MM/YY HH:mm");
-                SheetRowXSS.GetCell(1).CellStyle.DataFormat = format.GetFormat("yyyyMMdd");
-                SheetRowXSS.GetCell(2).CellStyle.DataFormat = format.GetFormat("HH:mm:ss");
 
                 string s = string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Parse("2021/1/20 13:15:00").AddSeconds(i));
                 // The same DateTime goes into three cells, stored as a date serial number, and
@@ -161,8 +155,7 @@ namespace WR3PR.backup
             {
                 workbookXSS.Write(FS);
             }
-            // Leaves the saved workbook holding one empty sheet under the same name and resets the
-            // shared Iworkbook the same way.
+            // Leaves the saved workbook holding one empty sheet under the same name.
             SheetClear();
         }
 
@@ -306,19 +299,14 @@ namespace WR3PR.backup
         }
 
         /// <summary>
-        /// Resets both static workbooks to one empty sheet under the fixed name, as WriteExcel does
-        /// at its end; both workbooks must already exist when this runs, because each is
-        /// dereferenced.
+        /// Resets workbookXSS to one empty sheet under the fixed name, as WriteExcel does for
+        /// Iworkbook at its end.
         /// </summary>
         private void SheetClear()
         {
             workbookXSS.RemoveSheetAt(0);
             workbookXSS.CreateSheet("WR3PR_210201093308-B");
             InfoSheetXSS = (XSSFSheet)workbookXSS.GetSheet("WR3PR_210201093308-B");
-
-            Iworkbook.RemoveSheetAt(0);
-            Iworkbook.CreateSheet("WR3PR_210201093308-B");
-            InfoSheetHSS = (HSSFSheet)Iworkbook.GetSheet("WR3PR_210201093308-B");
         }
     }
 }

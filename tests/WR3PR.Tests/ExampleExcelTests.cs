@@ -1,8 +1,10 @@
 /*
- * The sample workbook: each writer saves a file that NPOI reads back with what it filled in.
+ * The sample workbook: each writer saves a file that NPOI reads back with what it filled in, in
+ * the formats that it set.
  */
 using System;
 using System.IO;
+using System.Linq;
 using NPOI.SS.UserModel;
 using WR3PR.backup;
 using Xunit;
@@ -68,6 +70,47 @@ namespace WR3PR.Tests
                 Assert.Equal(20.1, row.GetCell(2).NumericCellValue);
                 Assert.Equal(30.2, row.GetCell(3).NumericCellValue);
                 Assert.Equal(1012, row.GetCell(4).NumericCellValue);
+            }
+        }
+        [Fact]
+        public void WriteExcel_xlsx_WritesTheSampleInItsFormats()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                // Leaves an XSSF workbook in the shared Iworkbook, as a sample written before does.
+                new example_Excel().Write_to_xlsx(Path.Combine(folder, "before.xlsx"));
+                new example_Excel().WriteExcel_xlsx();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+
+            ISheet sheet = ReadSheet(Directory.GetFiles(folder, "*-B.xlsx").Single());
+            Directory.Delete(folder, true);
+            string[] header = new string[] { "yyyy/MM/dd HH:mm:ss", "yyyy/MM/dd", "HH:mm:ss", "Wind Speed", "Temperature", "Atmospheric Pressure" };
+            double[] values = new double[] { 20.1, 30.2, 1012 };
+            for (int c = 0; c < header.Length; c++)
+            {
+                Assert.Equal(header[c], sheet.GetRow(9).GetCell(c).StringCellValue);
+            }
+            for (int i = 10; i < 20; i++)
+            {
+                IRow row = sheet.GetRow(i);
+                for (int c = 0; c < 3; c++)
+                {
+                    Assert.Equal(new DateTime(2021, 1, 20, 13, 15, i), row.GetCell(c).DateCellValue);
+                    Assert.Equal(header[c], row.GetCell(c).CellStyle.GetDataFormatString());
+                }
+                for (int c = 3; c < 6; c++)
+                {
+                    Assert.Equal(values[c - 3], row.GetCell(c).NumericCellValue);
+                    Assert.Equal("General", row.GetCell(c).CellStyle.GetDataFormatString());
+                }
             }
         }
     }
