@@ -24,6 +24,9 @@ namespace WR3PR.Tests
             { "WR3PRX SN", "2111AB1102" },
         };
 
+        /// <summary>
+        /// Reads the file back and checks the sample's sheet and its information block.
+        /// </summary>
         private static ISheet ReadSheet(string path)
         {
             using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
