@@ -41,7 +41,7 @@ namespace WR3PR
             string assemblyPath = assemblyName.Name + ".dll";
 
             // CultureInfo持ってるリソースDLLだったら
-            if (!assemblyName.CultureInfo.Equals(System.Globalization.CultureInfo.InvariantCulture))
+            if (assemblyName.CultureInfo != null && !assemblyName.CultureInfo.Equals(System.Globalization.CultureInfo.InvariantCulture))
             {
                 // CultureInfo名もくっつける（例: ja\HogeLib.dll）
                 assemblyPath = string.Format(@"{0}\{1}", assemblyName.CultureInfo, assemblyPath);

@@ -25,6 +25,8 @@ namespace WR3PR.Tests
             // Loaded from bytes, not from a file.
             Assert.Equal("", npoi.Location);
             Assert.Null(Resolve("Not.Embedded, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"));
+            // A request by simple name alone carries no culture.
+            Assert.Equal("NPOI", Resolve("NPOI").GetName().Name);
         }
     }
 }
