@@ -366,11 +366,16 @@ namespace WR3PR
                 return;
             }
 
-            buffer = new byte[64];
+            // A reply split across events is gathered in the same buffer; a download reply gives
+            // its length in byte 1.
+            if (tmpbuff == 0)
+            {
+                buffer = new byte[64];
+            }
             byte[] Packet = new byte[Math.Min(mSerialPort.BytesToRead, buffer.Length - tmpbuff)];
             mSerialPort.Read(buffer, tmpbuff, Packet.Length);
             tmpbuff += Packet.Length;
-            if (tmpbuff < 12)
+            if (tmpbuff < 12 || (mUartFunc == UartFunc.DataDL && tmpbuff < buffer[1]))
             {
                 return;
             }
@@ -960,6 +965,7 @@ namespace WR3PR
                 DLI = 0;
                 DLN = 0;
                 DL_LSC = 0;
+                tmpbuff = 0;
                 mDataSectionList.Clear();
                 mLogDataPacketList.Clear();
                 mDownloadDataList.Clear();
