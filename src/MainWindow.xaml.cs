@@ -179,17 +179,17 @@ namespace WR3PR
                 }
                 mDL_List.DataList.Add(i, new LogDataPacket()
                 {
-                    Year = result[0].ToString(),
-                    Month = result[1].ToString(),
-                    MeterName = result[2].ToString(),
-                    SN_Channel = result[3].ToString(),
-                    Pressure = result[4].ToString(),
-                    WindSpeed = result[5].ToString(),
-                    Temperature = result[6].ToString(),
-                    Humidity = result[7].ToString(),
-                    LowBatt = result[8].ToString(),
-                    Countup = result[9].ToString(),
-                    Weathercock = result[10].ToString(),
+                    Year = result[0],
+                    Month = result[1],
+                    MeterName = result[2],
+                    SN_Channel = result[3],
+                    Pressure = result[4],
+                    WindSpeed = result[5],
+                    Temperature = result[6],
+                    Humidity = result[7],
+                    LowBatt = result[8],
+                    Countup = result[9],
+                    Weathercock = result[10],
                 });
             }
             mDownloadDataList.Add(0, mDL_List);
@@ -402,7 +402,7 @@ namespace WR3PR
                                     int Step = (buffer[7] << 24 | buffer[6] << 16 | buffer[5] << 8 | buffer[4]) / 2;
                                     this.Dispatcher.Invoke(() =>
                                     {
-                                        Progress.Value = (double)((float)Step / TotalStep * 100);
+                                        Progress.Value = (float)Step / TotalStep * 100;
                                     }
                                     );
                                     Console.WriteLine(Step + " / " + TotalStep);
@@ -660,7 +660,7 @@ namespace WR3PR
                         mLogDataPacket.SN_Channel = (Convert.ToInt32(X.Substring(21, 4), 2) * Convert.ToInt32(X.Substring(25, 7), 2)).ToString();
                         string Y = Convert.ToString((buffer[16 + Offset] << 16 | buffer[17 + Offset] << 8 | buffer[18 + Offset]), 2).PadLeft(24, '0');
                         mLogDataPacket.Pressure = string.Format("{0:0.0}", (Convert.ToInt32(Y.Substring(0, 12), 2) * PressureUnitschange)).Replace(".0", "");
-                        mLogDataPacket.Humidity = Convert.ToDouble(Convert.ToInt32(Y.Substring(12, 12), 2)).ToString();
+                        mLogDataPacket.Humidity = Convert.ToInt32(Y.Substring(12, 12), 2).ToString();
                         string Z = Convert.ToString((buffer[19 + Offset] << 16 | buffer[20 + Offset] << 8 | buffer[21 + Offset]), 2).PadLeft(24, '0');
                         if (mDataSection.TemperatureUnit == "deg F")
                         {
@@ -668,14 +668,14 @@ namespace WR3PR
                         }
                         else
                         {
-                            mLogDataPacket.Temperature = string.Format("{0:0.0}", (Convert.ToDouble(((Convert.ToInt32(Z.Substring(0, 12), 2) - 620) / 1.8)) / 10));
+                            mLogDataPacket.Temperature = string.Format("{0:0.0}", (Convert.ToInt32(Z.Substring(0, 12), 2) - 620) / 1.8 / 10);
                         }
 
-                        mLogDataPacket.WindSpeed = string.Format("{0:0.0}", (Convert.ToDouble((Convert.ToInt32(Z.Substring(12, 12), 2) * WindSpeedUnitschange)) / 10));
+                        mLogDataPacket.WindSpeed = string.Format("{0:0.0}", Convert.ToInt32(Z.Substring(12, 12), 2) * WindSpeedUnitschange / 10);
                         string S = Convert.ToString((buffer[22 + Offset] << 8 | buffer[23 + Offset]), 2).PadLeft(16, '0');
                         mLogDataPacket.LowBatt = Convert.ToInt32(S.Substring(0, 3), 2).ToString();
                         mLogDataPacket.Countup = Convert.ToInt32(S.Substring(3, 3), 2).ToString();
-                        mLogDataPacket.Weathercock = Convert.ToDouble(Convert.ToInt32(S.Substring(6, 10), 2)).ToString();
+                        mLogDataPacket.Weathercock = Convert.ToInt32(S.Substring(6, 10), 2).ToString();
                         mLogDataPacket.SerialNumber = mLogDataPacket.Year + mLogDataPacket.Month +
                         mLogDataPacket.MeterName + mLogDataPacket.SN_Channel;
                     }
@@ -684,7 +684,7 @@ namespace WR3PR
                     mLogDataPacketList.Add((DLN * 3 + i), mLogDataPacket);
                     this.Dispatcher.Invoke(() =>
                     {
-                        Progress.Value = (double)(((DLN * 3) + i) / (float)mDataSection.DataSize * 100);
+                        Progress.Value = ((DLN * 3) + i) / (float)mDataSection.DataSize * 100;
                         ProgressTB.Text = "Section:" + (DLI + 1) + "/" + DL_LSC + ", Data:" + ((DLN * 3) + i) + "/" + mDataSection.DataSize;
                     }
                     );
@@ -796,7 +796,7 @@ namespace WR3PR
         /// <returns></returns>
         private bool SelectExportTarget()
         {
-            mFolderBrowserDialog.Description = this.FindResource("FolderSelect").ToString(); ;
+            mFolderBrowserDialog.Description = this.FindResource("FolderSelect").ToString();
             if (mFolderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 DefMessageBox.ExcelChoiceRes _M_ExcelChoiceRes = new WR3PR.Dialog.DefMessageBox().ShowExcelExtension(this.FindResource("ExportToExcel").ToString(), this.FindResource("ChoiceExcelType").ToString(), new string[] { "xlsx", "xls", "Cancel", } );
@@ -949,7 +949,7 @@ namespace WR3PR
 
                 }
                 Task.Run(()=> {
-                    System.Windows.MessageBox.Show(this.FindResource("Str_Finish").ToString(), this.FindResource("ExportService").ToString().ToString(), MessageBoxButton.OK, MessageBoxImage.Asterisk,MessageBoxResult.OK, MessageBoxOptions.ServiceNotification);
+                    System.Windows.MessageBox.Show(this.FindResource("Str_Finish").ToString(), this.FindResource("ExportService").ToString(), MessageBoxButton.OK, MessageBoxImage.Asterisk,MessageBoxResult.OK, MessageBoxOptions.ServiceNotification);
                 });
             }
         }
