@@ -41,7 +41,6 @@ namespace WR3PR
 
         private static DL_List mDL_List = new DL_List();
 
-        private static readonly string Str_DateTime1970 = "1970/01/01 00:00:00"; // 1970/01/01 00:00:00
         private UartFunc mUartFunc = UartFunc.None;
         private Dictionary<int, DataSection> mDataSectionList = new Dictionary<int, DataSection>();
         private Dictionary<int, LogDataPacket> mLogDataPacketList = new Dictionary<int, LogDataPacket>();
@@ -56,7 +55,6 @@ namespace WR3PR
         static IWorkbook Excel_Iworkbook;
         ISheet InfoSheet;
         private static readonly string Format_Str_yyMMddHHmmss = "yyMMddHHmmss"; // yyMMddHHmmss
-        private static readonly string Format_yyMMddHHmmss = "yyyy/MM/dd HH:mm:ss";
         IRow SheetRow;
 
         private byte[] McuBinFile = new byte[] { };
@@ -253,17 +251,13 @@ namespace WR3PR
             {
                 _serialPort.Dispose();
             }
-            StringComparer stringComparer = StringComparer.OrdinalIgnoreCase;
-
             _serialPort = new SerialPort(CurrenttMenuItem.Header.ToString());
             if (_serialPort.PortName.ToLower().StartsWith("com"))
             {
-                _serialPort.PortName = _serialPort.PortName;
                 _serialPort.BaudRate = 115200;
                 _serialPort.Parity = Parity.None;
                 _serialPort.DataBits = 8;
                 _serialPort.StopBits = StopBits.One;
-                _serialPort.Handshake = _serialPort.Handshake;
                 _serialPort.DataReceived += new SerialDataReceivedEventHandler(OnDataReceived);
 
                 try
@@ -372,9 +366,9 @@ namespace WR3PR
             {
                 buffer = new byte[64];
             }
-            byte[] Packet = new byte[Math.Min(mSerialPort.BytesToRead, buffer.Length - tmpbuff)];
-            mSerialPort.Read(buffer, tmpbuff, Packet.Length);
-            tmpbuff += Packet.Length;
+            int count = Math.Min(mSerialPort.BytesToRead, buffer.Length - tmpbuff);
+            mSerialPort.Read(buffer, tmpbuff, count);
+            tmpbuff += count;
             if (tmpbuff < 12 || (mUartFunc == UartFunc.DataDL && tmpbuff < buffer[1]))
             {
                 return;
@@ -907,22 +901,15 @@ namespace WR3PR
                     SheetRow.GetCell(3).SetCellValue("Temperature");
                     SheetRow.GetCell(4).SetCellValue("Atmospheric Pressure");
 
-                    IDataFormat DataFormat = Excel_Iworkbook.CreateDataFormat();
-                    DateTime _DateTime_1970 = DateTime.Parse(Str_DateTime1970);
                     for (int i = 11; i < mDownloadDataList[DLI].DataList.Count + 11; i++)
                     {
-                        TimeSpan _Time = DateTime.ParseExact(mDownloadDataList[DLI].DL_DataSection.StartTime, Format_yyMMddHHmmss, CultureInfo.InvariantCulture).AddSeconds((i)) - _DateTime_1970;
-
-                        var _dtr = _Time.TotalSeconds / 86400;
-
                         SheetRow = InfoSheet.GetRow(i);
 
-                        string _Date = String.Format("{0:" + Format_yyMMddHHmmss + "}", DateTime.Parse(mDownloadDataList[DLI].DL_DataSection.StartTime).AddSeconds(i - 10));
-                        DateTime _Date1 = DateTime.Parse(mDownloadDataList[DLI].DL_DataSection.StartTime).AddSeconds((i - 11) * mDownloadDataList[DLI].DL_DataSection.LogInterval);
+                        DateTime _Date = DateTime.Parse(mDownloadDataList[DLI].DL_DataSection.StartTime).AddSeconds((i - 11) * mDownloadDataList[DLI].DL_DataSection.LogInterval);
 
 
-                        SheetRow.GetCell(0).SetCellValue(_Date1);
-                        SheetRow.GetCell(1).SetCellValue(_Date1);
+                        SheetRow.GetCell(0).SetCellValue(_Date);
+                        SheetRow.GetCell(1).SetCellValue(_Date);
                         SheetRow.GetCell(2).SetCellValue(mDownloadDataList[DLI].DataList[i - 11].WindSpeed);
                         SheetRow.GetCell(3).SetCellValue(mDownloadDataList[DLI].DataList[i - 11].Temperature);
                         SheetRow.GetCell(4).SetCellValue(mDownloadDataList[DLI].DataList[i - 11].Pressure);
