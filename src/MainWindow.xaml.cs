@@ -92,7 +92,7 @@ namespace WR3PR
             ref UInt32 FileSystemFlags,
             StringBuilder FileSystemNameBuffer,
             UInt32 FileSystemNameSize);
-        private IntPtr DeveiceChanged(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr DeviceChanged(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
 
             if (msg == WM_DEVICECHANGE)
@@ -124,7 +124,7 @@ namespace WR3PR
 
         private byte ReCount = 0;
         private int CheckSum = 0;
-        private int tmpbuff = 0;
+        private int receivedCount = 0;
 
         private static int[] Intervals = new int[] { 2, 5, 10, 60, 300, 600, 3600, 0 };
         private static string[] WindSpeedUnits = new string[] { "m/s", "km/hr", "MPH", "knots" };
@@ -133,8 +133,8 @@ namespace WR3PR
 
         private static double[] WindSpeedUnitsChange = new double[] { 0.2777779996395111, 1.0, 0.6213709712028503, 0.5399569869041443 };
         private static double[] PressureUnitsChange = new double[] { 1.0, 0.75, 0.0010000000474974513 };
-        private static double WindSpeedUnitschange;
-        private static double PressureUnitschange;
+        private static double SectionWindSpeedChange;
+        private static double SectionPressureChange;
 
         private System.Windows.Forms.FolderBrowserDialog mFolderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 
@@ -245,13 +245,13 @@ namespace WR3PR
 
         private void ComPortMenu_Onclick(Object sender, RoutedEventArgs e)
         {
-            MenuItem CurrenttMenuItem = (MenuItem)sender;
-            ((MenuItem)SerialPortMenu.Items.GetItemAt(0)).Header = CurrenttMenuItem.Header;
+            MenuItem CurrentMenuItem = (MenuItem)sender;
+            ((MenuItem)SerialPortMenu.Items.GetItemAt(0)).Header = CurrentMenuItem.Header;
             if (_serialPort != null)
             {
                 _serialPort.Dispose();
             }
-            _serialPort = new SerialPort(CurrenttMenuItem.Header.ToString());
+            _serialPort = new SerialPort(CurrentMenuItem.Header.ToString());
             if (_serialPort.PortName.ToLower().StartsWith("com"))
             {
                 _serialPort.BaudRate = 115200;
@@ -344,7 +344,7 @@ namespace WR3PR
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
             if (source != null)
             {
-                source.AddHook(DeveiceChanged);
+                source.AddHook(DeviceChanged);
             }
 
             Progress.Value = 0;
@@ -362,18 +362,18 @@ namespace WR3PR
 
             // A reply split across events is gathered in the same buffer; a download reply gives
             // its length in byte 1.
-            if (tmpbuff == 0)
+            if (receivedCount == 0)
             {
                 buffer = new byte[64];
             }
-            int count = Math.Min(mSerialPort.BytesToRead, buffer.Length - tmpbuff);
-            mSerialPort.Read(buffer, tmpbuff, count);
-            tmpbuff += count;
-            if (tmpbuff < 12 || (mUartFunc == UartFunc.DataDL && tmpbuff < buffer[1]))
+            int count = Math.Min(mSerialPort.BytesToRead, buffer.Length - receivedCount);
+            mSerialPort.Read(buffer, receivedCount, count);
+            receivedCount += count;
+            if (receivedCount < 12 || (mUartFunc == UartFunc.DataDL && receivedCount < buffer[1]))
             {
                 return;
             }
-            tmpbuff = 0;
+            receivedCount = 0;
             string strr = "";
             for (int i = 0; i < buffer.Length; i++)
             {
@@ -597,8 +597,8 @@ namespace WR3PR
                 mDataSection.SpeedUnit = WindSpeedUnits[buffer[15]];
                 mDataSection.TemperatureUnit = TemperatureUnits[buffer[16]];
                 mDataSection.PressureUnit = PressureUnits[buffer[17]];
-                WindSpeedUnitschange = WindSpeedUnitsChange[buffer[15]];
-                PressureUnitschange = PressureUnitsChange[buffer[17]];
+                SectionWindSpeedChange = WindSpeedUnitsChange[buffer[15]];
+                SectionPressureChange = PressureUnitsChange[buffer[17]];
                 mDataSection.EndCondition = String.Format("{0:D2}", buffer[18]);
                 mDataSection.EndAddress = Convert.ToInt32(String.Format("{0:X2}{1:X2}{2:X2}{3:X2}", buffer[19], buffer[20], buffer[21], buffer[22]), 16);
                 mDataSection.TXSN = String.Format("{0:D2}{1:D2}{2}{3}{4:D2}{5:D2}", buffer[23], buffer[24], Convert.ToChar(buffer[25]), Convert.ToChar(buffer[26]), buffer[27], buffer[28]);
@@ -653,7 +653,7 @@ namespace WR3PR
                         mLogDataPacket.MeterName = Convert.ToChar(Convert.ToInt32(X.Substring(11, 5), 2) + 64) + Convert.ToChar(Convert.ToInt32(X.Substring(16, 5), 2) + 64).ToString();
                         mLogDataPacket.SN_Channel = (Convert.ToInt32(X.Substring(21, 4), 2) * Convert.ToInt32(X.Substring(25, 7), 2)).ToString();
                         string Y = Convert.ToString((buffer[16 + Offset] << 16 | buffer[17 + Offset] << 8 | buffer[18 + Offset]), 2).PadLeft(24, '0');
-                        mLogDataPacket.Pressure = string.Format("{0:0.0}", (Convert.ToInt32(Y.Substring(0, 12), 2) * PressureUnitschange)).Replace(".0", "");
+                        mLogDataPacket.Pressure = string.Format("{0:0.0}", (Convert.ToInt32(Y.Substring(0, 12), 2) * SectionPressureChange)).Replace(".0", "");
                         mLogDataPacket.Humidity = Convert.ToInt32(Y.Substring(12, 12), 2).ToString();
                         string Z = Convert.ToString((buffer[19 + Offset] << 16 | buffer[20 + Offset] << 8 | buffer[21 + Offset]), 2).PadLeft(24, '0');
                         if (mDataSection.TemperatureUnit == "deg F")
@@ -665,7 +665,7 @@ namespace WR3PR
                             mLogDataPacket.Temperature = string.Format("{0:0.0}", (Convert.ToInt32(Z.Substring(0, 12), 2) - 620) / 1.8 / 10);
                         }
 
-                        mLogDataPacket.WindSpeed = string.Format("{0:0.0}", Convert.ToInt32(Z.Substring(12, 12), 2) * WindSpeedUnitschange / 10);
+                        mLogDataPacket.WindSpeed = string.Format("{0:0.0}", Convert.ToInt32(Z.Substring(12, 12), 2) * SectionWindSpeedChange / 10);
                         string S = Convert.ToString((buffer[22 + Offset] << 8 | buffer[23 + Offset]), 2).PadLeft(16, '0');
                         mLogDataPacket.LowBatt = Convert.ToInt32(S.Substring(0, 3), 2).ToString();
                         mLogDataPacket.Countup = Convert.ToInt32(S.Substring(3, 3), 2).ToString();
@@ -952,7 +952,7 @@ namespace WR3PR
                 DLI = 0;
                 DLN = 0;
                 DL_LSC = 0;
-                tmpbuff = 0;
+                receivedCount = 0;
                 mDataSectionList.Clear();
                 mLogDataPacketList.Clear();
                 mDownloadDataList.Clear();
