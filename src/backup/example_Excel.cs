@@ -51,7 +51,6 @@ namespace WR3PR.backup
             XSSFCellStyle full_cellStyle = (XSSFCellStyle)workbookXSS.CreateCellStyle();
             XSSFCellStyle date_cellStyle = (XSSFCellStyle)workbookXSS.CreateCellStyle();
             XSSFCellStyle time_cellStyle = (XSSFCellStyle)workbookXSS.CreateCellStyle();
-            XSSFCreationHelper createHelper = (XSSFCreationHelper)workbookXSS.GetCreationHelper();
             full_cellStyle.SetDataFormat(workbookXSS.GetCreationHelper().CreateDataFormat().GetFormat("yyyy/MM/dd HH:mm:ss"));
             date_cellStyle.SetDataFormat(workbookXSS.GetCreationHelper().CreateDataFormat().GetFormat("yyyy/MM/dd"));
             time_cellStyle.SetDataFormat(workbookXSS.GetCreationHelper().CreateDataFormat().GetFormat("HH:mm:ss"));
@@ -120,17 +119,12 @@ namespace WR3PR.backup
             SheetRowXSS.GetCell(3).SetCellValue("Wind Speed");
             SheetRowXSS.GetCell(4).SetCellValue("Temperature");
             SheetRowXSS.GetCell(5).SetCellValue("Atmospheric Pressure");
-            IDataFormat format = workbookXSS.CreateDataFormat();
-            var basedt = DateTime.Parse("1970/01/01 00:00:00");
             // Row i gets the start time plus i seconds, so rows 10 to 19 hold 13:15:10 through
             // 13:15:19 and the row index doubles as the offset.
             for (int i = 10; i < 20; i++)
             {
-                TimeSpan alltime = DateTime.Parse("2021/1/20 13:15").AddSeconds(i) - basedt;
-                double dblAll = alltime.TotalSeconds / 86400;
                 SheetRowXSS = (XSSFRow)InfoSheetXSS.GetRow(i);
 
-                string s = string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Parse("2021/1/20 13:15:00").AddSeconds(i));
                 // The same DateTime goes into three cells, stored as a date serial number, and
                 // only the style picks which part is shown: full date and time, date only, or time
                 // only.
@@ -258,17 +252,12 @@ namespace WR3PR.backup
             SheetRowHSS.GetCell(2).SetCellValue("Wind Speed");
             SheetRowHSS.GetCell(3).SetCellValue("Temperature");
             SheetRowHSS.GetCell(4).SetCellValue("Atmospheric Pressure");
-            IDataFormat format = Iworkbook.CreateDataFormat();
-            DateTime basedt = DateTime.Parse("1970/01/01 00:00:00");
             // Row i again holds the start time plus i seconds, so rows 10 to 19 run from 13:15:10
             // to 13:15:19.
             for (int i = 10; i < 20; i++)
             {
-                TimeSpan alltime = DateTime.Parse("2021/1/20 13:15").AddSeconds(i) - basedt;
-                double dblAll = alltime.TotalSeconds / 86400;
                 SheetRowHSS = InfoSheetHSS.GetRow(i);
 
-                string s = string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Parse("2021/1/20 13:15:00").AddSeconds(i));
                 DateTime d = DateTime.Parse("2021/1/20 13:15:00").AddSeconds(i);
                 SheetRowHSS.GetCell(0).SetCellValue(d);
                 SheetRowHSS.GetCell(1).SetCellValue(d);
