@@ -35,9 +35,9 @@ namespace WR3PR.backup
         /// </summary>
         private static IWorkbook Iworkbook;
         
-        private ISheet InfoSheetHSS;
+        private ISheet InfoSheet;
 
-        private IRow SheetRowHSS;
+        private IRow SheetRow;
 
         public void WriteExcel_xlsx()
         {
@@ -170,16 +170,16 @@ namespace WR3PR.backup
 
         /// <summary>
         /// Writes through IWorkbook, ISheet and IRow only, so the same steps produce .xls or .xlsx;
-        /// ext is used as the full output path handed to FileStream.
+        /// path is the full output path handed to FileStream.
         /// </summary>
-        public void WriteExcel(string ext)
+        public void WriteExcel(string path)
         { 
             Iworkbook.CreateSheet("WR3PR_210201093308-B");
-            InfoSheetHSS = Iworkbook.GetSheet("WR3PR_210201093308-B");
+            InfoSheet = Iworkbook.GetSheet("WR3PR_210201093308-B");
             
             // Five styles are made once per workbook and shared by all data rows; a style belongs
             // to the workbook that created it, so each new workbook needs its own set.
-            ICellStyle FullSettinng = Iworkbook.CreateCellStyle();
+            ICellStyle fullSetting = Iworkbook.CreateCellStyle();
             ICellStyle dateSetting = Iworkbook.CreateCellStyle();
             ICellStyle timeSetting = Iworkbook.CreateCellStyle();
             ICellStyle windSetting = Iworkbook.CreateCellStyle();
@@ -187,7 +187,7 @@ namespace WR3PR.backup
             ICreationHelper createHelper = Iworkbook.GetCreationHelper();
             // GetFormat returns the index of a matching format in this workbook's format table or
             // adds a new custom entry, so the same strings work in both file types.
-            FullSettinng.DataFormat = createHelper.CreateDataFormat().GetFormat("DD/MM/YY HH:MM");
+            fullSetting.DataFormat = createHelper.CreateDataFormat().GetFormat("DD/MM/YY HH:MM");
             dateSetting.DataFormat = createHelper.CreateDataFormat().GetFormat("yyyy/MM/dd");
             timeSetting.DataFormat = createHelper.CreateDataFormat().GetFormat("HH:mm:ss");
             windSetting.DataFormat = createHelper.CreateDataFormat().GetFormat("0.0");
@@ -198,85 +198,85 @@ namespace WR3PR.backup
             // rows and cells without null checks.
             for (int i = 0; i < 100; i++)
             {
-                InfoSheetHSS.CreateRow(i);
-                SheetRowHSS = InfoSheetHSS.GetRow(i);
-                SheetRowHSS.CreateCell(0);
-                SheetRowHSS.CreateCell(1);
-                SheetRowHSS.CreateCell(2);
-                SheetRowHSS.CreateCell(3);
-                SheetRowHSS.CreateCell(4);
-                SheetRowHSS.CreateCell(5);
+                InfoSheet.CreateRow(i);
+                SheetRow = InfoSheet.GetRow(i);
+                SheetRow.CreateCell(0);
+                SheetRow.CreateCell(1);
+                SheetRow.CreateCell(2);
+                SheetRow.CreateCell(3);
+                SheetRow.CreateCell(4);
+                SheetRow.CreateCell(5);
             }
             ////列幅設定　256で割った数が項目数の固定小数となる。
-            InfoSheetHSS.SetColumnWidth(0, 6400);
-            InfoSheetHSS.SetColumnWidth(1, 3840);
-            InfoSheetHSS.SetColumnWidth(2, 2560);
-            InfoSheetHSS.SetColumnWidth(3, 3072);
-            InfoSheetHSS.SetColumnWidth(4, 3072);
-            InfoSheetHSS.SetColumnWidth(5, 5632);
+            InfoSheet.SetColumnWidth(0, 6400);
+            InfoSheet.SetColumnWidth(1, 3840);
+            InfoSheet.SetColumnWidth(2, 2560);
+            InfoSheet.SetColumnWidth(3, 3072);
+            InfoSheet.SetColumnWidth(4, 3072);
+            InfoSheet.SetColumnWidth(5, 5632);
             //Index
-            SheetRowHSS = InfoSheetHSS.GetRow(0);
-            SheetRowHSS.GetCell(0).SetCellValue("Start Time");
-            SheetRowHSS.GetCell(1).SetCellValue("2021/1/20 13:15");
+            SheetRow = InfoSheet.GetRow(0);
+            SheetRow.GetCell(0).SetCellValue("Start Time");
+            SheetRow.GetCell(1).SetCellValue("2021/1/20 13:15");
 
-            SheetRowHSS = InfoSheetHSS.GetRow(1);
-            SheetRowHSS.GetCell(0).SetCellValue("Logging Interval");
-            SheetRowHSS.GetCell(1).SetCellValue("5 Seconds");
+            SheetRow = InfoSheet.GetRow(1);
+            SheetRow.GetCell(0).SetCellValue("Logging Interval");
+            SheetRow.GetCell(1).SetCellValue("5 Seconds");
 
-            SheetRowHSS = InfoSheetHSS.GetRow(2);
-            SheetRowHSS.GetCell(0).SetCellValue("Wind SpeedUnit");
-            SheetRowHSS.GetCell(1).SetCellValue("deg C");
+            SheetRow = InfoSheet.GetRow(2);
+            SheetRow.GetCell(0).SetCellValue("Wind SpeedUnit");
+            SheetRow.GetCell(1).SetCellValue("deg C");
 
-            SheetRowHSS = InfoSheetHSS.GetRow(3);
-            SheetRowHSS.GetCell(0).SetCellValue("Atmospheric PressureUnit");
-            SheetRowHSS.GetCell(1).SetCellValue("hPa");
+            SheetRow = InfoSheet.GetRow(3);
+            SheetRow.GetCell(0).SetCellValue("Atmospheric PressureUnit");
+            SheetRow.GetCell(1).SetCellValue("hPa");
 
-            SheetRowHSS = InfoSheetHSS.GetRow(4);
-            SheetRowHSS.GetCell(0).SetCellValue("Sensor Address");
-            SheetRowHSS.GetCell(1).SetCellValue("1");
+            SheetRow = InfoSheet.GetRow(4);
+            SheetRow.GetCell(0).SetCellValue("Sensor Address");
+            SheetRow.GetCell(1).SetCellValue("1");
 
-            SheetRowHSS = InfoSheetHSS.GetRow(5);
-            SheetRowHSS.GetCell(0).SetCellValue("WR3PTX SN");
-            SheetRowHSS.GetCell(1).SetCellValue("2111AA1102");
+            SheetRow = InfoSheet.GetRow(5);
+            SheetRow.GetCell(0).SetCellValue("WR3PTX SN");
+            SheetRow.GetCell(1).SetCellValue("2111AA1102");
 
-            SheetRowHSS = InfoSheetHSS.GetRow(6);
-            SheetRowHSS.GetCell(0).SetCellValue("WR3PRX SN");
-            SheetRowHSS.GetCell(1).SetCellValue("2111AB1102");
+            SheetRow = InfoSheet.GetRow(6);
+            SheetRow.GetCell(0).SetCellValue("WR3PRX SN");
+            SheetRow.GetCell(1).SetCellValue("2111AB1102");
 
 
 
             // This header fills columns 0 to 4; column 5 is created and widened but left empty.
-            SheetRowHSS = InfoSheetHSS.GetRow(9);
-            SheetRowHSS.GetCell(0).SetCellValue("Date");
-            SheetRowHSS.GetCell(1).SetCellValue("Time");
-            SheetRowHSS.GetCell(2).SetCellValue("Wind Speed");
-            SheetRowHSS.GetCell(3).SetCellValue("Temperature");
-            SheetRowHSS.GetCell(4).SetCellValue("Atmospheric Pressure");
+            SheetRow = InfoSheet.GetRow(9);
+            SheetRow.GetCell(0).SetCellValue("Date");
+            SheetRow.GetCell(1).SetCellValue("Time");
+            SheetRow.GetCell(2).SetCellValue("Wind Speed");
+            SheetRow.GetCell(3).SetCellValue("Temperature");
+            SheetRow.GetCell(4).SetCellValue("Atmospheric Pressure");
             // Row i again holds the start time plus i seconds, so rows 10 to 19 run from 13:15:10
             // to 13:15:19.
             for (int i = 10; i < 20; i++)
             {
-                SheetRowHSS = InfoSheetHSS.GetRow(i);
+                SheetRow = InfoSheet.GetRow(i);
 
                 DateTime d = DateTime.Parse("2021/1/20 13:15:00").AddSeconds(i);
-                SheetRowHSS.GetCell(0).SetCellValue(d);
-                SheetRowHSS.GetCell(1).SetCellValue(d);
-                SheetRowHSS.GetCell(2).SetCellValue(20.1);
-                SheetRowHSS.GetCell(3).SetCellValue(30.2);
-                SheetRowHSS.GetCell(4).SetCellValue(1012);
+                SheetRow.GetCell(0).SetCellValue(d);
+                SheetRow.GetCell(1).SetCellValue(d);
+                SheetRow.GetCell(2).SetCellValue(20.1);
+                SheetRow.GetCell(3).SetCellValue(30.2);
+                SheetRow.GetCell(4).SetCellValue(1012);
                 // Column 0 shows the DateTime as DD/MM/YY HH:MM and column 1 shows only its time.
                 // Temperature reuses windSetting, so both wind speed and temperature show one
                 // decimal (20.1 stays 20.1, 20 would show 20.0). Pressure uses "0", so 1012 shows
                 // as 1012 and 1012.6 would display as 1013 while the stored value stays unchanged.
-                SheetRowHSS.GetCell(0).CellStyle = FullSettinng;
-                SheetRowHSS.GetCell(1).CellStyle = timeSetting;
-                SheetRowHSS.GetCell(2).CellStyle = windSetting;
-                SheetRowHSS.GetCell(3).CellStyle = windSetting;
-                SheetRowHSS.GetCell(4).CellStyle = pressureSetting;
+                SheetRow.GetCell(0).CellStyle = fullSetting;
+                SheetRow.GetCell(1).CellStyle = timeSetting;
+                SheetRow.GetCell(2).CellStyle = windSetting;
+                SheetRow.GetCell(3).CellStyle = windSetting;
+                SheetRow.GetCell(4).CellStyle = pressureSetting;
             }
             // FileMode.Create creates the file or overwrites an existing one, and the stream is
             // closed when the block ends.
-            using (FileStream FS = new FileStream(ext, FileMode.Create))
+            using (FileStream FS = new FileStream(path, FileMode.Create))
             {
                 Iworkbook.Write(FS);
             }
@@ -284,7 +284,7 @@ namespace WR3PR.backup
             // its place; the file already written is not affected.
             Iworkbook.RemoveSheetAt(0);
             Iworkbook.CreateSheet("WR3PR_210201093308-B");
-            InfoSheetHSS = Iworkbook.GetSheet("WR3PR_210201093308-B");
+            InfoSheet = Iworkbook.GetSheet("WR3PR_210201093308-B");
         }
 
         /// <summary>
