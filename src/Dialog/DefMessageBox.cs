@@ -44,8 +44,7 @@ namespace WR3PR.Dialog
         {
             // The DialogResult is cast by number, so Cancel (2) stays Cancel and Yes or No turn
             // into the two format choices.
-            DialogResult drRet = MessageBoxEX.Show(Msg, Title, MessageBoxButtons.YesNoCancel, buttonArr);
-            return (ExcelChoiceRes)drRet;
+            return (ExcelChoiceRes)MessageBoxEX.Show(Msg, Title, MessageBoxButtons.YesNoCancel, buttonArr);
         }
 
         /// <summary>
@@ -60,8 +59,7 @@ namespace WR3PR.Dialog
         {
             // Returns the WPF MessageBoxResult, not the Windows Forms DialogResult used by the
             // format choice.
-            MessageBoxResult mbxRet = System.Windows.MessageBox.Show(Msg, Title, mBt_Type, mIcon);
-            return mbxRet;
+            return System.Windows.MessageBox.Show(Msg, Title, mBt_Type, mIcon);
         }
 
     }
